@@ -1341,7 +1341,6 @@ namespace GarsaNix
         {
             try
             {
-                connectIPBox();
                 string query = "select login from mailutilizador where mail = '" + sqlStr(mail) + "';";
                 DataTable dt = askDataSetIPBox(query);
                 if (dt.Rows.Count > 0)
@@ -1361,7 +1360,6 @@ namespace GarsaNix
         {
             try
             {
-                connectIPBox();
                 string query = "select login from mailutilizador where nome = '" + sqlStr(name) + "';";
                 DataTable dt = askDataSetIPBox(query);
                 if (dt.Rows.Count > 0)
@@ -1381,7 +1379,6 @@ namespace GarsaNix
         {
             try
             {
-                connectIPBox();
                 string query = "select nome from mailutilizador where login = '" + sqlStr(user) + "';";
                 DataTable dt = askDataSetIPBox(query);
                 if (dt.Rows.Count > 0)

@@ -1041,8 +1041,8 @@ namespace GarsaNix
         private void sincroTotal()
         {
 
-            // Only the server-to-Outlook direction runs here. Its errors are logged and do not
-            // propagate.
+            // Each calendar folder is synced both ways, Outlook to the server and then the server
+            // to Outlook, before the contacts. Its errors are logged and do not propagate.
             log_debug.WriteLine("-------------------sincroTotal-------------------");
             if (logonOk == true)
             {
@@ -1051,6 +1051,18 @@ namespace GarsaNix
 
                 try
                 {
+                    DataTable dtSincro = bd.getSincrodateByUser(user);
+                    DateTime dataSincro = u.parseData(Convert.ToInt32(dtSincro.Rows[0].ItemArray.GetValue(1).ToString()), Convert.ToInt32(dtSincro.Rows[0].ItemArray.GetValue(2).ToString()));
+                    for (int i = 0; i < myMAPIFolders.Length; i++)
+                    {
+                        u.setAssistenteHKCU(assistentes[i]);
+                        this.setpermi();
+                        this.sincroOutlookParaGestor(dataSincro);
+                        this.sincroAppointmentsGestorParaOutlook();
+                    }
+                    u.setAssistenteHKCU(user);
+                    // The counts ItemRemove measures from include what the sync added.
+                    this.getFolderItems();
                     this.sincroGestorParaOutlook();
                 }
                 catch (Exception e)
@@ -1153,6 +1165,7 @@ namespace GarsaNix
                     else
                     {
                         // With any other permission a locally created item is discarded.
+                        itemAppt.UserProperties.Add("calid", Outlook.OlUserPropertyType.olNumber, Type.Missing, Type.Missing);
                         itemAppt.UserProperties["calid"].Value = 0;
                         itemAppt.Save();
                         itemAppt.Delete();
@@ -1176,6 +1189,49 @@ namespace GarsaNix
             log_debug.WriteLine("-------------------fim_sincroOutlookParaGestor-------------------");
         }
         /// <summary>
+        /// 1. Synchronizing the appointments: each of the current assistant's server entries changed
+        /// within the time window goes into its calendar folder, updating the copy that has its
+        /// calid or creating one.
+        /// </summary>
+        private void sincroAppointmentsGestorParaOutlook()
+        {
+            log_debug.WriteLine("-------------------sincroAppointmentsGestorParaOutlook-------------------");
+            string ass = u.getAssistenteHKCU();
+            string user = u.getLoginHKCU();
+            // As Restaurar computes it: the server's date less 30 days per unit of espacotempo.
+            DateTime dataserver = bd.datetimePostgreSQL().Subtract(new TimeSpan(30 * this.espacotempo, 0, 0, 0, 0));
+            DataTable dtApps = bd.getAllAppointmentsByUser(ass, u.retornaData(dataserver));
+            for (int i = 0; i < dtApps.Rows.Count; i++)
+            {
+                object[] row = dtApps.Rows[i].ItemArray;
+                int cal_id = (int)row[0];
+                string loca = "";
+                DataTable dtloca = bd.getLocationByCal_id(cal_id);
+                if (dtloca.Rows.Count > 0)
+                {
+                    loca = dtloca.Rows[0].ItemArray.GetValue(2).ToString();
+                }
+                DataTable dtrecu = bd.getRecurrentByCal_id(cal_id);
+                DataTable dtrecuEx = bd.getRecurrentExceptionsByCal_id(cal_id);
+                DataTable dtremi = bd.getReminderByCal_id(cal_id);
+                DataTable dtcat = bd.getCategoriesByCal_idUser(cal_id, ass);
+                DataTable dtpart = bd.getParticipantesByCal_id(cal_id);
+                DataTable dtentryUser = bd.getEntryUserByCal_id(cal_id, user);
+                string cal_status = (dtentryUser.Rows.Count == 1) ? dtentryUser.Rows[0].ItemArray.GetValue(2).ToString() : "";
+
+                Outlook.AppointmentItem oAppt = getAppointmentByCalid(cal_id);
+                if (oAppt != null)
+                {
+                    updateAppointmentsInOutlookObject(oAppt, ass, row[3].ToString(), cal_status, (int)row[4], (int)row[5], (int)row[6], (int)row[7], (int)row[8], (int)row[9], row[10].ToString(), row[11].ToString(), row[12].ToString(), row[13].ToString(), loca, dtrecu, dtrecuEx, dtremi, dtcat, dtpart);
+                }
+                else
+                {
+                    createAppointmentsInOutlookObject(ass, cal_id, row[3].ToString(), cal_status, (int)row[4], (int)row[5], (int)row[6], (int)row[7], (int)row[8], (int)row[9], row[10].ToString(), row[11].ToString(), row[12].ToString(), row[13].ToString(), loca, dtrecu, dtrecuEx, dtremi, dtcat, dtpart);
+                }
+            }
+            log_debug.WriteLine("-------------------fim_sincroAppointmentsGestorParaOutlook-------------------");
+        }
+        /// <summary>
         ///     Method to sync GestorParaOutlook with Outlook.
         /// </summary>
         private void sincroGestorParaOutlook()
@@ -1189,7 +1245,7 @@ namespace GarsaNix
             log_debug.WriteLine("------sincro---Contacts------");
             DataTable dtContacts = bd.getAllContacts();
             DataTable dtEntidades = bd.getAllEntidades();
-            DataTable dtUsers = bd.getAllusersLANLADEX();
+            DataTable dtUsers = bd.getAllusersIPBOX();
             pBarForm = new ProgressBarForm();
             // The progress form appears only for more than 5 rows in total. Example: 10 contacts,
             // 4 organisations and 6 users give Maximum 20, starting at 1, one step per row.
@@ -1364,7 +1420,7 @@ namespace GarsaNix
             Object[] args = new Object[1];
             args[0] = valor;
 
-            targetObject.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.SetProperty | System.Reflection.BindingFlags.SetField | System.Reflection.BindingFlags.Public, null, targetObject, args);
+            targetObject.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.SetProperty | System.Reflection.BindingFlags.SetField | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, targetObject, args);
             args = null;
             return (targetObject.GetType().InvokeMember(propertyName,
                  System.Reflection.BindingFlags.GetProperty, null, targetObject, null,
@@ -2380,8 +2436,8 @@ namespace GarsaNix
                 {
                     part = dtParticipantes.Rows[p].ItemArray.GetValue(0).ToString();
                     DataTable dtCalSt = bd.getCalSatusByCal_idAndUser(cal_id, part);
-                    string nome = bd.getNameByUserInLanlaDex(part).ToString();
-                    pars = pars + bd.getNameByUserInLanlaDex(part).ToString() + ";";
+                    string nome = bd.getNameByUserInIPBox(part).ToString();
+                    pars = pars + bd.getNameByUserInIPBox(part).ToString() + ";";
                     string calstatus = dtCalSt.Rows[0].ItemArray.GetValue(0).ToString();
                     // The organiser is the participant with status "O". If several match, the last
                     // one wins.
@@ -2478,7 +2534,7 @@ namespace GarsaNix
                                     objPattern.DayOfWeekMask = Outlook.OlDaysOfWeek.olSaturday;
                                     break;
                             }
-                            double x = Math.Round((double)dataIni.Day / (double)7);
+                            double x = Math.Ceiling((double)dataIni.Day / (double)7);
                             objPattern.Instance = (int)x;
                             break;
                     }
@@ -2694,17 +2750,17 @@ namespace GarsaNix
                 }
 
                 oAppt.IsOnlineMeeting = false;
-                // Here server priorities 1, 2 and 3 map to low, normal and high. Other values
-                // leave the importance as it was.
+                // Server priorities 0, 1 and 2 map to low, normal and high, as when the item is
+                // created. Other values leave the importance as it was.
                 switch (priority)
                 {
-                    case 1:
+                    case 0:
                         oAppt.Importance = Outlook.OlImportance.olImportanceLow;
                         break;
-                    case 2:
+                    case 1:
                         oAppt.Importance = Outlook.OlImportance.olImportanceNormal;
                         break;
-                    case 3:
+                    case 2:
                         oAppt.Importance = Outlook.OlImportance.olImportanceHigh;
                         break;
                 }
@@ -2718,7 +2774,7 @@ namespace GarsaNix
                 {
                     part = dtParticipantes.Rows[p].ItemArray.GetValue(0).ToString();
                     DataTable dtCalSt = bd.getCalSatusByCal_idAndUser(cal_id, part);
-                    pars = pars + bd.getNameByUserInLanlaDex(part).ToString() + ";";
+                    pars = pars + bd.getNameByUserInIPBox(part).ToString() + ";";
                     string calstatus = dtCalSt.Rows[0].ItemArray.GetValue(0).ToString();
                 }
                 oAppt.RequiredAttendees = pars;
@@ -2803,7 +2859,7 @@ namespace GarsaNix
                                     objPattern.DayOfWeekMask = Outlook.OlDaysOfWeek.olSaturday;
                                     break;
                             }
-                            double x = Math.Round((double)dataIni.Day / (double)7);
+                            double x = Math.Ceiling((double)dataIni.Day / (double)7);
                             objPattern.Instance = (int)x;
                             break;
                     }
