@@ -18,10 +18,7 @@ namespace GarsaNix.Tests
             Db.Reset();
             Settings.Clear();
             Settings.Store("ana");
-            Db.MailUser("ana", "Ana Silva");
-            Db.MailUser("bob", "Bob Boss");
-            Db.MailUser("carl", "Carl Chief");
-            Db.MailUser("dora", "Dora Head");
+            Db.MailUsers();
             Db.Assistant("bob", "ana", "WALL");
             Db.Assistant("carl", "ana", "READ");
             Db.Assistant("dora", "ana", "WOWN");

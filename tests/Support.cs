@@ -118,9 +118,14 @@ namespace GarsaNix.Tests
             return (string)Value("select cal_status from webcal_entry_user where cal_id = @p0 and cal_login = @p1", calId, login);
         }
 
-        public static void MailUser(string login, string name)
+        /// <summary>The mail server's users ana, bob, carl and dora, each at login@example.org.</summary>
+        public static void MailUsers()
         {
-            Exec(IpBox, "insert into mailutilizador values (@p0, @p1, @p2, @p0)", login, name, login + "@example.org");
+            string[] names = { "ana", "Ana Silva", "bob", "Bob Boss", "carl", "Carl Chief", "dora", "Dora Head" };
+            for (int i = 0; i < names.Length; i += 2)
+            {
+                Exec(IpBox, "insert into mailutilizador values (@p0, @p1, @p2, @p0)", names[i], names[i + 1], names[i] + "@example.org");
+            }
         }
 
         public static void Assistant(string boss, string assistant, string permission)

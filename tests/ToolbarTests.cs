@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -23,22 +24,24 @@ namespace GarsaNix.Tests
             Boxes.Take();
         }
 
-        static void Fill(Form form, string name, string text)
+        /// <summary>Presses Settings, types into the window and saves.</summary>
+        Form SaveSettings(string server, string login, string timesincro, string espacotempo)
         {
-            form.Controls.Find(name, false)[0].Text = text;
+            host.Load();
+            host.Press("Settings");
+            Form form = Host.OpenForm<FormConnector>();
+            form.Controls.Find("textServer", false)[0].Text = server;
+            form.Controls.Find("textLogin", false)[0].Text = login;
+            form.Controls.Find("textTimesincro", false)[0].Text = timesincro;
+            form.Controls.Find("textEspacotempo", false)[0].Text = espacotempo;
+            ((Button)form.Controls.Find("buttonSave", false)[0]).PerformClick();
+            return form;
         }
 
         [Fact]
         public void Settings_stores_what_was_typed()
         {
-            host.Load();
-            host.Press("Settings");
-            Form form = Host.OpenForm<FormConnector>();
-            Fill(form, "textServer", "localhost");
-            Fill(form, "textLogin", "ana");
-            Fill(form, "textTimesincro", "15");
-            Fill(form, "textEspacotempo", "2");
-            ((Button)form.Controls.Find("buttonSave", false)[0]).PerformClick();
+            Form form = SaveSettings("localhost", "ana", "15", "2");
 
             Assert.Equal(new[] { "localhost", "ana", "ana", "15", "2" },
                 new[] { u.getServerHKCU(), u.getLoginHKCU(), u.getAssistenteHKCU(), u.getTimesincroHKCU(), u.getEspacotempoHKCU() });
@@ -49,12 +52,7 @@ namespace GarsaNix.Tests
         [Fact]
         public void Settings_tells_the_user_when_the_server_name_is_unknown()
         {
-            host.Load();
-            host.Press("Settings");
-            Form form = Host.OpenForm<FormConnector>();
-            Fill(form, "textServer", "no-such-host.invalid");
-            Fill(form, "textLogin", "ana");
-            ((Button)form.Controls.Find("buttonSave", false)[0]).PerformClick();
+            Form form = SaveSettings("no-such-host.invalid", "ana", "15", "2");
 
             Assert.Equal("no-such-host.invalid", u.getServerHKCU());
             Assert.Contains(Boxes.Take(), b => b.StartsWith("Did not connect to the server no-such-host.invalid"));
@@ -106,15 +104,35 @@ namespace GarsaNix.Tests
         }
 
         [Fact]
-        public void Unloading_removes_the_toolbar()
+        public void An_activation_puts_the_toolbar_back()
+        {
+            host.Load();
+            host.AddIn.newToolBar.Delete();
+            ((Outlook._Explorer)host.Explorer).Activate();
+
+            Assert.Equal(new[] { "Settings", "Calendars", "Synchronize" },
+                host.Explorer.CommandBars["GarsaNix"].Controls.List.Select(b => b.Caption).ToArray());
+        }
+
+        [Fact]
+        public void Closing_Outlook_releases_the_add_in_and_removes_the_toolbar()
         {
             Settings.Store("ana");
             host.Load();
-            Assert.NotNull(host.Explorer.CommandBars["GarsaNix"]);
+            Outlook.Explorer explorer = host.Explorer;
+            Thread outlook = new Thread(() => host.App.Run());
+            outlook.Start();
+            while (explorer.Window == null || !explorer.Window.IsHandleCreated)
+            {
+                Thread.Sleep(50);
+            }
+            explorer.Window.BeginInvoke((MethodInvoker)explorer.Window.Close);
+            outlook.Join();
 
+            Assert.Null(host.AddIn.explorer);
+            Assert.Null(host.AddIn.assistentes);
             host.Dispose();
-
-            Assert.Throws<ArgumentException>(() => host.Explorer.CommandBars["GarsaNix"]);
+            Assert.Throws<ArgumentException>(() => explorer.CommandBars["GarsaNix"]);
         }
     }
 }
