@@ -14,7 +14,10 @@ using Xunit;
 
 namespace GarsaNix.Tests
 {
-    /// <summary>Closes each message box the add-in shows, on whatever thread, and keeps its text.</summary>
+    /// <summary>
+    /// Closes each message box the add-in shows, on whatever thread, and keeps its text, which
+    /// Mono's message box holds in its field msgbox_text.
+    /// </summary>
     static class Boxes
     {
         static readonly List<string> shown = new List<string>();
