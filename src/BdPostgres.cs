@@ -815,6 +815,10 @@ namespace GarsaNix
                         {
                             query = "update webcal_site_extras set cal_data = '" + oAppt.ReminderMinutesBeforeStart + "' where cal_name='Reminder' and cal_id= " + cal_id + ";";
                             update(query);
+                            // A row kept with cal_remind 0 is turned on again.
+                            NpgsqlCommand remind = new NpgsqlCommand("update webcal_site_extras set cal_remind = 1 where cal_name='Reminder' and cal_id = @cal_id;", conn);
+                            remind.Parameters.AddWithValue("cal_id", cal_id);
+                            remind.ExecuteNonQuery();
                         }
                         else
                         {

@@ -171,9 +171,13 @@ namespace GarsaNix
             log_debug.WriteLine("-------------------OnDisconnection-------------------");
             // Both timers stop before the connection closes, so no later tick starts against a
             // closed connection.
-            Clock.Enabled = false;
-            Clock.Stop();
-            Clock.Dispose();
+            // Clock is null within 30 s of the start, and after Explorer_Close or myOlApp_Quit.
+            if (Clock != null)
+            {
+                Clock.Enabled = false;
+                Clock.Stop();
+                Clock.Dispose();
+            }
             Clockini.Enabled = false;
             Clockini.Stop();
             Clockini.Dispose();
@@ -577,12 +581,6 @@ namespace GarsaNix
                 {
                     u.escreve("Configure GarsaNix Settings");
                 }
-                // The button closes its connection after the sync. The timer ticks leave it open.
-                try
-                {
-                    bd.disconect();
-                }
-                catch { }
             }
             catch (Exception e1)
             {
@@ -1864,8 +1862,11 @@ namespace GarsaNix
             this.addInInstance = null;
             this.applicationObject = null;
             this.assistentes = null;
-            this.Clock.Close();
-            Clock.Dispose();
+            if (this.Clock != null)
+            {
+                this.Clock.Close();
+                Clock.Dispose();
+            }
             this.Clock = null;
             this.explorer = null;
             this.explorers = null;
@@ -1904,10 +1905,7 @@ namespace GarsaNix
                 try
                 {
                     try { bd.disconect(); }
-                    catch (Exception e1)
-                    {
-                        u.escreve(e1.Message);
-                    }
+                    catch { }
                     try
                     {
                         bd.connect();
@@ -1989,8 +1987,11 @@ namespace GarsaNix
                 this.addInInstance = null;
                 this.applicationObject = null;
                 this.assistentes = null;
-                this.Clock.Close();
-                Clock.Dispose();
+                if (this.Clock != null)
+                {
+                    this.Clock.Close();
+                    Clock.Dispose();
+                }
                 this.Clock = null;
                 this.explorer = null;
                 this.explorers = null;

@@ -6,7 +6,8 @@ namespace GarsaNix.Tests
 {
     /// <summary>
     /// The add-in loaded for ana, who assists bob (WALL), carl (READ) and dora (WOWN), after the
-    /// sync it runs 30 s after the start; each test acts on entries of its own.
+    /// sync it runs 30 s after the start and a press of Synchronize; each test acts on entries of
+    /// its own.
     /// </summary>
     public sealed class StartedAddIn : IDisposable
     {
@@ -34,7 +35,10 @@ namespace GarsaNix.Tests
             Db.Entry(9, "ana", "ana", "Ana weekly, moved", Date, group: 8);
             Db.Entry(10, "carl", "carl", "Carl review", Date);
             Db.Entry(11, "ana", "ana", "Ana call", Date);
+            Db.Entry(12, "ana", "ana", "Ana review", Date);
             Host.Load(startupSync: true);
+            // Edits and deletes then go through the connection Synchronize leaves behind.
+            Host.Press("Synchronize");
             Boxes.Take();
         }
 
@@ -84,6 +88,19 @@ namespace GarsaNix.Tests
             item.Save();
 
             Assert.Equal("Ana meeting, moved", Name(1));
+        }
+
+        [Fact]
+        public void A_reminder_set_on_an_entry_without_one_reaches_the_server()
+        {
+            Outlook.AppointmentItem item = Item("Calendar_iPC ana WALL", 12);
+            item.Save();
+            item.ReminderSet = true;
+            item.ReminderMinutesBeforeStart = 15;
+            item.Save();
+
+            Assert.Equal(new object[] { 1, "15" }, Db.Query(Db.DbDoc,
+                "select cal_remind, cal_data from webcal_site_extras where cal_id = 12 and cal_name = 'Reminder'").Rows[0].ItemArray);
         }
 
         [Fact]

@@ -178,6 +178,7 @@ namespace GarsaNix.Tests
         public readonly Outlook.Application App = new Outlook.Application();
         public readonly Connect AddIn = new Connect();
         Array custom = new object[0];
+        bool unloaded;
 
         public Host()
         {
@@ -229,21 +230,20 @@ namespace GarsaNix.Tests
             return (System.Timers.Timer)typeof(Connect).GetField("Clockini", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AddIn);
         }
 
+        /// <summary>Unloads the add-in as the host does, once; what it throws fails the test.</summary>
         public void Dispose()
         {
+            if (unloaded)
+            {
+                return;
+            }
+            unloaded = true;
             if (StartupTimer() != null)
             {
                 StartupTimer().Stop();
             }
-            try
-            {
-                AddIn.OnBeginShutdown(ref custom);
-                AddIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
-            }
-            catch (NullReferenceException)
-            {
-                // OnDisconnection stops the regular timer, which only the startup sync starts.
-            }
+            AddIn.OnBeginShutdown(ref custom);
+            AddIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
         }
 
         /// <summary>The items of a folder whose calid is that id.</summary>

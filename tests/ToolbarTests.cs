@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -61,6 +62,16 @@ namespace GarsaNix.Tests
         }
 
         [Fact]
+        public void A_start_with_settings_logs_on_without_a_message()
+        {
+            Settings.Store("ana");
+            host.Load();
+
+            Assert.True(host.AddIn.logonOk);
+            Assert.Empty(Boxes.Take());
+        }
+
+        [Fact]
         public void Calendars_lets_an_assistant_pick_a_boss_calendar()
         {
             Db.Assistant("bob", "ana", "WALL");
@@ -115,20 +126,32 @@ namespace GarsaNix.Tests
         }
 
         [Fact]
-        public void Closing_Outlook_releases_the_add_in_and_removes_the_toolbar()
+        public void Closing_Outlook_within_30_s_of_the_start_releases_the_add_in_without_an_exception()
         {
             Settings.Store("ana");
             host.Load();
             Outlook.Explorer explorer = host.Explorer;
-            Thread outlook = new Thread(() => host.App.Run());
-            outlook.Start();
-            while (explorer.Window == null || !explorer.Window.IsHandleCreated)
+            // The host writes each exception of the add-in's Close and Quit handlers to the console.
+            TextWriter console = Console.Out;
+            StringWriter written = new StringWriter();
+            Console.SetOut(written);
+            try
             {
-                Thread.Sleep(50);
+                Thread outlook = new Thread(() => host.App.Run());
+                outlook.Start();
+                while (explorer.Window == null || !explorer.Window.IsHandleCreated)
+                {
+                    Thread.Sleep(50);
+                }
+                explorer.Window.BeginInvoke((MethodInvoker)explorer.Window.Close);
+                outlook.Join();
             }
-            explorer.Window.BeginInvoke((MethodInvoker)explorer.Window.Close);
-            outlook.Join();
+            finally
+            {
+                Console.SetOut(console);
+            }
 
+            Assert.Equal("", written.ToString());
             Assert.Null(host.AddIn.explorer);
             Assert.Null(host.AddIn.assistentes);
             host.Dispose();
