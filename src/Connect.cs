@@ -626,6 +626,10 @@ namespace GarsaNix
                         // Only items carrying calid can be checked. For an item without it this
                         // access throws and the change is only logged.
                         cal_id = Convert.ToInt32(itemAppt.UserProperties["calid"].Value);
+                        // Changes made while del is 1 come from this class itself, so no
+                        // permission action is taken for them.
+                        if (this.del == 0)
+                        {
                         // Single quotes in the login are doubled to keep the SQL literal well
                         // formed. cal_id is an int and goes in unquoted.
                         sql = "select cal_status from webcal_entry_user where cal_login= '" + (assistente ?? "").Replace("'", "''") + "' and cal_id =" + cal_id + ";";
@@ -637,11 +641,6 @@ namespace GarsaNix
                         string sqlGetCreate = "select cal_create_by from webcal_entry where cal_id= " + cal_id + ";";
                         DataTable dtcalcreateby = bd.askDataSet(sqlGetCreate);
                         string calcreateby = dtcalcreateby.Rows[0].ItemArray.GetValue(0).ToString();
-
-                        // Changes made while del is 1 come from this class itself, so no
-                        // permission action is taken for them.
-                        if (this.del == 0)
-                        {
                             log_debug.WriteLine("-------------------myOlItems_ItemChange-------------------");
                             // Edits are allowed in two cases: full rights ("WALL") with the
                             // assistant's status "O" on the entry, or own-entry rights ("WOWN")

@@ -137,6 +137,7 @@ namespace GarsaNix.Tests
             allDay.AllDayEvent = true;
             allDay.Save();
             host.Press("Synchronize");
+            Assert.Empty(Boxes.Take());
 
             int id = Convert.ToInt32(plain.UserProperties["calid"].Value);
             Assert.Equal(new object[] { "Made in Outlook", "ana", u.retornaData(monday), 100000, 45, 2, "R" }, Db.Query(Db.DbDoc,
