@@ -70,6 +70,8 @@ namespace GarsaNix
             catch (Exception err)
             {
                 u.escreve("log_debug erro=" + err.Message);
+                // Without a log file the lines below go nowhere.
+                log_debug = new StreamWriter(Stream.Null);
             }
             //recolhe ip do servidor
             string nome_hostCU = u.getServerHKCU();
@@ -97,7 +99,8 @@ namespace GarsaNix
             // The main calendar data lives in dbdoc on port 5433; the mail-server users are in
             // ipbox, reached through connIPBox.
             conn = new NpgsqlConnection("Server=" + ip_hostCU + ";Port=5433;User Id=www-data;Password=PASSWORD_PLACEHOLDER;Database=dbdoc;");
-            conn.Open();
+            try { conn.Open(); }
+            catch { log_debug.Close(); throw; }
 
             log_debug.WriteLine("DateTimedepoisnpgsql=" + DateTime.Now.ToString());
 
@@ -185,6 +188,7 @@ namespace GarsaNix
                 {
                 }
             }
+            dr.Close();
             return tableLenght;
         }
 
@@ -996,6 +1000,10 @@ namespace GarsaNix
                                 for (int ExceptionIndex = 1; ExceptionIndex <= allExceptions; ExceptionIndex++)
                                 {
                                     int cal_date = u.retornaData(Recorrencia.Exceptions[ExceptionIndex].OriginalDate);
+                                    NpgsqlCommand exception = new NpgsqlCommand("INSERT INTO webcal_entry_repeats_not ( cal_id, cal_date ) VALUES ( @cal_id , @cal_date );", conn);
+                                    exception.Parameters.AddWithValue("cal_id", cal_id);
+                                    exception.Parameters.AddWithValue("cal_date", cal_date);
+                                    exception.ExecuteNonQuery();
                                 }
                             }
 
@@ -1406,9 +1414,9 @@ namespace GarsaNix
             connectIPBox();
             DataSet ds = new DataSet();
             NpgsqlDataAdapter da = new NpgsqlDataAdapter(query, connIPBox);
-            da.Fill(ds);
+            try { da.Fill(ds); }
+            finally { disconectIPBox(); }
             DataTable dt = ds.Tables[0];
-            disconectIPBox();
             return dt;
         }
 

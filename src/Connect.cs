@@ -97,6 +97,10 @@ namespace GarsaNix
         private System.Timers.Timer Clock = null;
         private System.Timers.Timer Clockini = null;
         /// <summary>
+        /// Made on Outlook's thread at the start; the timers tick on that thread through it.
+        /// </summary>
+        private System.Windows.Forms.Control outlookThread;
+        /// <summary>
         ///		Implements the constructor for the Add-in object.
         ///   Place your initialization code within this method.
         /// </summary>
@@ -146,8 +150,10 @@ namespace GarsaNix
             }
             catch (Exception e)
             {
-                // If the log cannot be opened, the error goes through u.escreve instead.
+                // If the log cannot be opened, the error goes through u.escreve instead, and the
+                // log lines go nowhere.
                 u.escreve("log_debug erro=" + e.Message);
+                log_debug = new System.IO.StreamWriter(System.IO.Stream.Null);
             }
             // "as" yields null when the host object is not an Outlook.Application.
             myOlApp = application as Outlook.Application;
@@ -241,11 +247,21 @@ namespace GarsaNix
         /// </summary>
         public void startTimer()
         {
-            timesincro = Convert.ToInt32(u.getTimesincroHKCU());
-            // Interval in milliseconds: 15 minutes gives 15 * 60 * 1000 = 900000. The product is
-            // an int, so values above 35791 minutes overflow. A value of 0 or less makes the Timer
-            // constructor throw.
-            Clock = new System.Timers.Timer(timesincro * 60 * 1000);
+            try
+            {
+                timesincro = Convert.ToInt32(u.getTimesincroHKCU());
+                // Interval in milliseconds: 15 minutes gives 15 * 60 * 1000 = 900000. The product
+                // is an int, so values above 35791 minutes overflow. A value of 0 or less makes the
+                // Timer constructor throw, and the error is shown.
+                Clock = new System.Timers.Timer(timesincro * 60 * 1000);
+            }
+            catch (Exception e)
+            {
+                log_debug.WriteLine("erro startTimer: " + e.Message);
+                u.escreve("erro startTimer: " + e.Message);
+                return;
+            }
+            Clock.SynchronizingObject = this.outlookThread;
             Clock.Elapsed += new System.Timers.ElapsedEventHandler(Clock_Elapsed);
             // One-shot. Clock_Elapsed calls startTimer when it finishes, so the next run counts
             // from the end of the previous one and runs never overlap.
@@ -257,14 +273,15 @@ namespace GarsaNix
             // First sync 30 seconds after this call, once only. Afterwards the regular Clock takes
             // over.
             Clockini = new System.Timers.Timer(30 * 1000);
+            Clockini.SynchronizingObject = this.outlookThread;
             Clockini.Elapsed += new System.Timers.ElapsedEventHandler(Clock_Elapsed_Ini);
             Clockini.AutoReset = false;
             Clockini.Start();
         }
         /// <summary>
-        /// Runs on a thread-pool thread, since no SynchronizingObject is set. It reconnects,
-        /// rebuilds the contact folders and syncs, then disposes this timer and arms the regular
-        /// one.
+        /// Runs on Outlook's thread, through the SynchronizingObject, so no edit of the user's runs
+        /// while it works. It reconnects, rebuilds the contact folders and syncs, then disposes
+        /// this timer and arms the regular one.
         /// </summary>
         private void Clock_Elapsed_Ini(object sender, ElapsedEventArgs e)
         {
@@ -739,8 +756,10 @@ namespace GarsaNix
                             {
                                 // del is raised while the item is deleted and rebuilt, so the
                                 // change and remove events this causes are not taken as user
-                                // edits. It returns to 0 after the rebuild.
+                                // edits. It returns to 0 after the rebuild, also when it fails.
                                 this.del = 1;
+                                try
+                                {
                                 // Column layout of getAppointmentsByCalId relied on here: 0
                                 // cal_id, 4 date, 5 time, 6 and 7 last-modification date and time,
                                 // 8 duration, 9 priority, 10 type, 11 access, 12 name, 13
@@ -793,7 +812,11 @@ namespace GarsaNix
                                 // local edit.
                                 createAppointmentsInOutlookObject(assistente, cal_id, calcreateby, cal_status, date, time, mody, modt, dur, prio, tipo, Access, namee, des, loca, dtrecu, dtrecuEx, dtremi, dtcat, dtpart);
                                 u.escreve("Does not have permissions to modify this appointment!!!");
+                                }
+                                finally
+                                {
                                 this.del = 0;
+                                }
                             }
                         }
                         itemAppt = null;
@@ -1946,9 +1969,9 @@ namespace GarsaNix
             {
                 for (int i = 0; i < this.myMAPIFolders.Length; i++)
                 {
-                    this.myMAPIFolders[i].Items.ItemAdd += null;
-                    this.myMAPIFolders[i].Items.ItemChange += null;
-                    this.myMAPIFolders[i].Items.ItemRemove += null;
+                    this.myMAPIFolders[i].Items.ItemAdd -= new Outlook.ItemEventHandler(myOlItems_ItemAdd);
+                    this.myMAPIFolders[i].Items.ItemChange -= new Outlook.ItemEventHandler(myOlItems_ItemChange);
+                    this.myMAPIFolders[i].Items.ItemRemove -= new Action(myOlItems_ItemRemove);
                 }
             }
             catch (Exception e)
@@ -1971,7 +1994,7 @@ namespace GarsaNix
 
         /// <summary>
         /// A Count of 1 or less, or the counter reaching 0, is treated as the last explorer
-        /// closing, and only then are the timer and references released.
+        /// closing, and only then are the timers and references released.
         /// </summary>
         private void Explorer_Close()
         {
@@ -1992,6 +2015,8 @@ namespace GarsaNix
                     Clock.Dispose();
                 }
                 this.Clock = null;
+                // The startup timer too, should the window close before its tick.
+                this.Clockini.Close();
                 this.explorer = null;
                 this.explorers = null;
                 this.f = null;

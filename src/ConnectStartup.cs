@@ -57,6 +57,9 @@ namespace GarsaNix
                 log_debug.WriteLine("erro OnStartupComplete: " + e.Message + "->" + e.Source);
                 u.escreve("erro OnStartupComplete: " + e.Message + "->" + e.Source);
             }
+            // The timers tick on this thread, Outlook's, where the user's edits run too.
+            this.outlookThread = new System.Windows.Forms.Control();
+            this.outlookThread.CreateControl();
             startTimerIni();
         }
 

@@ -25,8 +25,7 @@ namespace GarsaNix
             int mes = mtd / 100;
             int dia = date % 100;
 
-            // Convert.ToDateTime parses with the current culture, so this day/month/year string
-            // only reads as intended where that culture expects day before month.
+            // The string is read as day/month/year whatever the current culture.
             string str_date = dia + "/" + mes + "/" + ano;
 
             // A time of zero or below adds no time part, so the result falls at midnight of the
@@ -41,7 +40,7 @@ namespace GarsaNix
                 int seg = time % 100;
                 str_date = str_date + " " + hora + ":" + min + ":" + seg;
             }
-            DateTime novadata = Convert.ToDateTime(str_date);
+            DateTime novadata = DateTime.ParseExact(str_date, time > 0 ? "d/M/yyyy H:m:s" : "d/M/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             return novadata;
         }
 
@@ -55,7 +54,7 @@ namespace GarsaNix
 
             string str_date = dia + "/" + mes + "/" + ano;
 
-            DateTime novadata = Convert.ToDateTime(str_date);
+            DateTime novadata = DateTime.ParseExact(str_date, "d/M/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             return novadata;
         }
 

@@ -32,5 +32,16 @@ namespace GarsaNix.Tests
 
             Assert.True(Connections() <= before + 1);
         }
+
+        [Fact]
+        public void A_query_through_ask_leaves_the_connection_free_for_the_next()
+        {
+            BdPostgres bd = new BdPostgres();
+            bd.connect();
+            Assert.Equal(2, bd.ask("select cal_id, cal_name from webcal_entry"));
+
+            Assert.Equal(0, bd.maxId("select max(cal_id) from webcal_entry"));
+            bd.disconect();
+        }
     }
 }

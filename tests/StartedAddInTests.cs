@@ -36,6 +36,9 @@ namespace GarsaNix.Tests
             Db.Entry(10, "carl", "carl", "Carl review", Date);
             Db.Entry(11, "ana", "ana", "Ana call", Date);
             Db.Entry(12, "ana", "ana", "Ana review", Date);
+            Db.Entry(13, "ana", "ana", "Ana standup", Date);
+            Db.Entry(14, "carl", "carl", "Carl audit", Date);
+            Db.Entry(15, "carl", "carl", "Carl visit", Date);
             Host.Load(startupSync: true);
             // Edits and deletes then go through the connection Synchronize leaves behind.
             Host.Press("Synchronize");
@@ -104,6 +107,18 @@ namespace GarsaNix.Tests
         }
 
         [Fact]
+        public void An_entry_made_a_series_in_Outlook_keeps_its_removed_occurrence_on_the_server()
+        {
+            Outlook.AppointmentItem item = Item("Calendar_iPC ana WALL", 13);
+            DateTime removed = item.Start.AddDays(7);
+            item.GetRecurrencePattern().GetOccurrence(removed).Delete();
+            item.Save();
+
+            Assert.Equal("weekly", Db.Value("select cal_type from webcal_entry_repeats where cal_id = 13"));
+            Assert.Equal(new Utilitarios().retornaData(removed), Db.Value("select cal_date from webcal_entry_repeats_not where cal_id = 13"));
+        }
+
+        [Fact]
         public void An_edit_without_the_rights_is_undone_from_the_server()
         {
             // READ never writes; WOWN writes what the login created; WALL writes what its owner holds as "O".
@@ -123,6 +138,21 @@ namespace GarsaNix.Tests
             Assert.Equal("Dora, by Dora", Item("Calendar_iPC dora WOWN", 6).Subject);
             Assert.Equal("Bob invited", Item("Calendar_iPC bob WALL", 7).Subject);
             Assert.Equal(3, Boxes.Take().Count(b => b == "Does not have permissions to modify this appointment!!!"));
+        }
+
+        [Fact]
+        public void Edits_after_an_undo_that_failed_are_still_checked()
+        {
+            Db.Exec(Db.DbDoc, "update webcal_entry set cal_priority = NULL where cal_id = 14");
+            foreach (int calId in new[] { 14, 15 })
+            {
+                Outlook.AppointmentItem item = Item("Calendar_iPC carl READ", calId);
+                item.Subject = "changed in Outlook";
+                item.Save();
+            }
+
+            Assert.Contains(Boxes.Take(), b => b.StartsWith("erro ItemChange_"));
+            Assert.Equal("Carl visit", Item("Calendar_iPC carl READ", 15).Subject);
         }
 
         [Fact]

@@ -214,6 +214,8 @@ namespace GarsaNix.Tests
             while (!(AddIn.oUserContactsUsers != null && AddIn.oUserContactsUsers.ShowAsOutlookAB && AddIn.del == 0))
             {
                 Assert.True(DateTime.Now < until, "the startup sync did not run");
+                // The tick runs on this thread, as on Outlook's, once its message comes.
+                Application.DoEvents();
                 Thread.Sleep(200);
             }
             return this;

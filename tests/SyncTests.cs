@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using Npgsql;
 using Xunit;
 
 namespace GarsaNix.Tests
@@ -206,6 +209,44 @@ namespace GarsaNix.Tests
             Assert.Equal(0, host.Folder("Calendar_iPC ana WALL").Items.Count);
             Assert.Equal(0, host.Folder("Calendar_iPC carl READ").Items.Count);
             Assert.Equal(0, Db.Query(Db.DbDoc, "select * from webcal_entry where cal_name = 'Made where ana may only read'").Rows.Count);
+        }
+
+        [Fact]
+        public void An_edit_made_when_a_sync_is_due_is_checked_before_the_sync_runs()
+        {
+            Db.Assistant("carl", "ana", "READ");
+            Db.Entry(1, "carl", "carl", "Carl board", u.retornaData(monday));
+            host.Load();
+            host.Press("Synchronize");
+            Outlook.AppointmentItem board = Only("Calendar_iPC carl READ", 1);
+            // A server slow to answer: the sync's first read of its last run waits 40 s.
+            Thread slowServer = new Thread(() =>
+            {
+                using (NpgsqlConnection connection = new NpgsqlConnection(Db.DbDoc + ";Pooling=false"))
+                {
+                    connection.Open();
+                    new NpgsqlCommand("lock table webcal_sincro", connection, connection.BeginTransaction()).ExecuteNonQuery();
+                    Thread.Sleep(40000);
+                }
+            });
+            slowServer.Start();
+            host.AddIn.startTimerIni();
+            Thread.Sleep(32000);
+            board.Subject = "changed in Outlook";
+            board.Save();
+
+            Assert.Equal("Carl board", Only("Calendar_iPC carl READ", 1).Subject);
+            Assert.Contains("Does not have permissions to modify this appointment!!!", Boxes.Take());
+            slowServer.Join();
+            // Then the sync runs, and arms the regular timer when it ends.
+            FieldInfo regular = typeof(Connect).GetField("Clock", BindingFlags.NonPublic | BindingFlags.Instance);
+            DateTime until = DateTime.Now.AddSeconds(60);
+            while (regular.GetValue(host.AddIn) == null && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                Thread.Sleep(200);
+            }
+            Assert.NotNull(regular.GetValue(host.AddIn));
         }
 
         [Fact]

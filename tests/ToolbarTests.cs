@@ -72,6 +72,17 @@ namespace GarsaNix.Tests
         }
 
         [Fact]
+        public void A_sync_interval_that_is_no_number_is_reported()
+        {
+            Settings.Store("ana");
+            u.setTimesincroHKCU("");
+            host.Load();
+            host.AddIn.startTimer();
+
+            Assert.Contains(Boxes.Take(), b => b.StartsWith("erro startTimer"));
+        }
+
+        [Fact]
         public void Calendars_lets_an_assistant_pick_a_boss_calendar()
         {
             Db.Assistant("bob", "ana", "WALL");
