@@ -207,18 +207,26 @@ namespace GarsaNix.Tests
             AddIn.OnStartupComplete(ref custom);
             if (!startupSync)
             {
-                StartupTimer().Stop();
+                Timer("Clockini").Stop();
                 return this;
             }
-            DateTime until = DateTime.Now.AddSeconds(90);
-            while (!(AddIn.oUserContactsUsers != null && AddIn.oUserContactsUsers.ShowAsOutlookAB && AddIn.del == 0))
+            Pump(() => AddIn.oUserContactsUsers != null && AddIn.oUserContactsUsers.ShowAsOutlookAB && AddIn.del == 0, 90, "the startup sync did not run");
+            return this;
+        }
+
+        /// <summary>
+        /// Lets this thread handle its messages until done holds: the add-in's ticks run on the
+        /// thread that loaded it, as on Outlook's, once their messages come.
+        /// </summary>
+        public void Pump(Func<bool> done, int seconds, string failure)
+        {
+            DateTime until = DateTime.Now.AddSeconds(seconds);
+            while (!done())
             {
-                Assert.True(DateTime.Now < until, "the startup sync did not run");
-                // The tick runs on this thread, as on Outlook's, once its message comes.
+                Assert.True(DateTime.Now < until, failure);
                 Application.DoEvents();
                 Thread.Sleep(200);
             }
-            return this;
         }
 
         public void Press(string caption)
@@ -226,10 +234,13 @@ namespace GarsaNix.Tests
             Explorer.CommandBars["GarsaNix"].Controls.List.Find(b => b.Caption == caption).Execute();
         }
 
-        /// <summary>An unloaded add-in's startup sync would otherwise run inside a later test.</summary>
-        System.Timers.Timer StartupTimer()
+        /// <summary>
+        /// The add-in's startup timer Clockini, which an unloaded add-in would otherwise run inside a
+        /// later test, or its regular timer Clock.
+        /// </summary>
+        public System.Timers.Timer Timer(string field)
         {
-            return (System.Timers.Timer)typeof(Connect).GetField("Clockini", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AddIn);
+            return (System.Timers.Timer)typeof(Connect).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AddIn);
         }
 
         /// <summary>Unloads the add-in as the host does, once; what it throws fails the test.</summary>
@@ -240,9 +251,9 @@ namespace GarsaNix.Tests
                 return;
             }
             unloaded = true;
-            if (StartupTimer() != null)
+            if (Timer("Clockini") != null)
             {
-                StartupTimer().Stop();
+                Timer("Clockini").Stop();
             }
             AddIn.OnBeginShutdown(ref custom);
             AddIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom);

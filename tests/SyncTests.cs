@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using System.Windows.Forms;
 using Npgsql;
 using Xunit;
 
@@ -239,14 +237,7 @@ namespace GarsaNix.Tests
             Assert.Contains("Does not have permissions to modify this appointment!!!", Boxes.Take());
             slowServer.Join();
             // Then the sync runs, and arms the regular timer when it ends.
-            FieldInfo regular = typeof(Connect).GetField("Clock", BindingFlags.NonPublic | BindingFlags.Instance);
-            DateTime until = DateTime.Now.AddSeconds(60);
-            while (regular.GetValue(host.AddIn) == null && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(200);
-            }
-            Assert.NotNull(regular.GetValue(host.AddIn));
+            host.Pump(() => host.Timer("Clock") != null, 60, "the sync did not arm the regular timer");
         }
 
         [Fact]
