@@ -138,28 +138,22 @@ namespace GarsaNix
         public int insert(string query)
         {
             NpgsqlCommand command = new NpgsqlCommand(query, conn);
-            int tableLenght = 0;
             // Returns the number of affected rows.
-            tableLenght=command.ExecuteNonQuery();
-            return tableLenght;
+            return command.ExecuteNonQuery();
         }
 
         //Delete
         public int delete(string query)
         {
             NpgsqlCommand command = new NpgsqlCommand(query, conn);
-            int tableLenght = 0;
-            tableLenght=command.ExecuteNonQuery();
-            return tableLenght;
+            return command.ExecuteNonQuery();
         }
 
         //Update
         public int update(string query)
         {
             NpgsqlCommand command = new NpgsqlCommand(query, conn);
-            int tableLenght = 0;
-            tableLenght=command.ExecuteNonQuery();
-            return tableLenght;
+            return command.ExecuteNonQuery();
         }
 
         //Return maximum id
@@ -219,7 +213,7 @@ namespace GarsaNix
                 {
                     // Builds a comma list from the first column, e.g. ids 5, 8 and 9 give "5,8,9"
                     // for the IN clause.
-                    aux = aux + dt3.Rows[i].ItemArray.GetValue(0); ;
+                    aux = aux + dt3.Rows[i].ItemArray.GetValue(0);
                     if ((i + 1) != dt3.Rows.Count)
                         aux = aux + ",";
                 }

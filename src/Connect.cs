@@ -106,8 +106,6 @@ namespace GarsaNix
         /// </summary>
         public Connect()
         {
-            int i = 0;
-            i++;
         }
         #region Eventos
         /// <summary>
@@ -239,8 +237,6 @@ namespace GarsaNix
         /// <seealso class='IDTExtensibility2' />
         public void OnAddInsUpdate(ref System.Array custom)
         {
-            int i = 0;
-            i++;
         }
         /// <summary>
         /// Arms the regular sync timer from the stored number of minutes.
@@ -982,7 +978,7 @@ namespace GarsaNix
                         ol = null;
                         ns = null;
                         mycal = null;
-                        itemAppt = null; ;
+                        itemAppt = null;
                     }
                 }
                 else
@@ -3047,8 +3043,6 @@ namespace GarsaNix
         }
         private void Folders_FolderRemove()
         {
-            int a = 10;
-            a++;
         }
         #endregion
     }
