@@ -681,11 +681,11 @@ namespace GarsaNix
                                                     // A deleted exception is a removed occurrence with
                                                     // nothing to copy. Only changed occurrences are
                                                     // moved out.
-                                                    bool ex = (bool)objPattern.Exceptions[ek].Deleted;
+                                                    bool ex = objPattern.Exceptions[ek].Deleted;
                                                     if (ex.Equals(false))
                                                     {//nao apagado
                                                         Outlook.AppointmentItem eAppt = (Outlook.AppointmentItem)this.MAPIRoot.Folders["Calendar_iPC " + assistente + " " + this.permi].Items.Add(Outlook.OlItemType.olAppointmentItem);
-                                                        Outlook.AppointmentItem itemApptEx = (Outlook.AppointmentItem)objPattern.Exceptions[ek].AppointmentItem;
+                                                        Outlook.AppointmentItem itemApptEx = objPattern.Exceptions[ek].AppointmentItem;
                                                         try
                                                         {
                                                             eAppt.Subject = itemApptEx.Subject;
@@ -870,7 +870,7 @@ namespace GarsaNix
                     if ((this.del == 0) && itensRemove > 0)
                     {
                         log_debug.WriteLine("-------------------myOlItems_ItemRemove-------------------");
-                        string pasta = (string)this.explorer.CurrentFolder.Name;
+                        string pasta = this.explorer.CurrentFolder.Name;
                         int posi = pasta.IndexOf(" ", 0);
                         int posi2 = pasta.IndexOf(" ", posi + 1);
                         string ass = pasta.Substring(posi + 1, posi2 - posi - 1);
@@ -1004,7 +1004,7 @@ namespace GarsaNix
             u.escreve("Item_Write");
             if (this.logonOk == true)
             {
-                string pasta = (string)this.explorer.CurrentFolder.Name;
+                string pasta = this.explorer.CurrentFolder.Name;
                 int posi = pasta.IndexOf(" ", 0);
                 int posi2 = pasta.IndexOf(" ", posi + 1);
                 // The stored assistant is replaced only when the name has two spaces. Otherwise
@@ -2457,8 +2457,8 @@ namespace GarsaNix
                 {
                     part = dtParticipantes.Rows[p].ItemArray.GetValue(0).ToString();
                     DataTable dtCalSt = bd.getCalSatusByCal_idAndUser(cal_id, part);
-                    string nome = bd.getNameByUserInIPBox(part).ToString();
-                    pars = pars + bd.getNameByUserInIPBox(part).ToString() + ";";
+                    string nome = bd.getNameByUserInIPBox(part);
+                    pars = pars + bd.getNameByUserInIPBox(part) + ";";
                     string calstatus = dtCalSt.Rows[0].ItemArray.GetValue(0).ToString();
                     // The organiser is the participant with status "O". If several match, the last
                     // one wins.
@@ -2555,7 +2555,7 @@ namespace GarsaNix
                                     objPattern.DayOfWeekMask = Outlook.OlDaysOfWeek.olSaturday;
                                     break;
                             }
-                            double x = Math.Ceiling((double)dataIni.Day / (double)7);
+                            double x = Math.Ceiling((double)dataIni.Day / 7);
                             objPattern.Instance = (int)x;
                             break;
                     }
@@ -2576,7 +2576,7 @@ namespace GarsaNix
                         oAppt.BusyStatus = Outlook.OlBusyStatus.olFree;
                     }
                     DateTime dataini = u.parseDataSemTime(date);
-                    objPattern.PatternStartDate = Convert.ToDateTime(dataini);
+                    objPattern.PatternStartDate = dataini;
                     string dataex = dtRecurrent.Rows[0].ItemArray.GetValue(2).ToString();
                     // Column 2 is the series end date. Empty or "0" leaves the series without an
                     // end.
@@ -2795,7 +2795,7 @@ namespace GarsaNix
                 {
                     part = dtParticipantes.Rows[p].ItemArray.GetValue(0).ToString();
                     DataTable dtCalSt = bd.getCalSatusByCal_idAndUser(cal_id, part);
-                    pars = pars + bd.getNameByUserInIPBox(part).ToString() + ";";
+                    pars = pars + bd.getNameByUserInIPBox(part) + ";";
                     string calstatus = dtCalSt.Rows[0].ItemArray.GetValue(0).ToString();
                 }
                 oAppt.RequiredAttendees = pars;
@@ -2880,7 +2880,7 @@ namespace GarsaNix
                                     objPattern.DayOfWeekMask = Outlook.OlDaysOfWeek.olSaturday;
                                     break;
                             }
-                            double x = Math.Ceiling((double)dataIni.Day / (double)7);
+                            double x = Math.Ceiling((double)dataIni.Day / 7);
                             objPattern.Instance = (int)x;
                             break;
                     }
@@ -2896,7 +2896,7 @@ namespace GarsaNix
                         oAppt.BusyStatus = Outlook.OlBusyStatus.olFree;
                     }
                     DateTime dataini = u.parseDataSemTime(date);
-                    objPattern.PatternStartDate = Convert.ToDateTime(dataini);
+                    objPattern.PatternStartDate = dataini;
                     string dataex = dtRecurrent.Rows[0].ItemArray.GetValue(2).ToString();
                     if ((dataex != "") && (dataex != "0"))
                     {
@@ -2985,7 +2985,7 @@ namespace GarsaNix
                 // Deletions made while del is 1 come from this class and are passed through
                 // unchecked.
                 if(this.del == 0){
-                string pasta = (string)this.explorer.CurrentFolder.Name;
+                string pasta = this.explorer.CurrentFolder.Name;
                 int posi = pasta.IndexOf(" ", 0);
                 int posi2 = pasta.IndexOf(" ", posi + 1);
                 if (posi != -1 && posi2 != -1)
