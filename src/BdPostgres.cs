@@ -172,10 +172,10 @@ namespace GarsaNix
         public int ask(string query)
         {
             NpgsqlCommand command = new NpgsqlCommand(query, conn);
-            int tableLenght = 0;
+            int fieldCount = 0;
             NpgsqlDataReader dr = command.ExecuteReader();
             // Returns the column count, not the row count; every row is still read through.
-            tableLenght = dr.FieldCount;
+            fieldCount = dr.FieldCount;
             while (dr.Read())
             {
                 for (int i = 0; i < dr.FieldCount; i++)
@@ -183,7 +183,7 @@ namespace GarsaNix
                 }
             }
             dr.Close();
-            return tableLenght;
+            return fieldCount;
         }
 
         public DataTable askDataSet(string query)

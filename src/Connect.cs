@@ -770,7 +770,7 @@ namespace GarsaNix
                                 int prio = (int)dtold.Rows[0].ItemArray.GetValue(9);
                                 string tipo = dtold.Rows[0].ItemArray.GetValue(10).ToString();
                                 string Access = dtold.Rows[0].ItemArray.GetValue(11).ToString();
-                                string namee = dtold.Rows[0].ItemArray.GetValue(12).ToString();
+                                string name = dtold.Rows[0].ItemArray.GetValue(12).ToString();
                                 string des = dtold.Rows[0].ItemArray.GetValue(13).ToString();
                                 string loca = "";
                                 // Location is optional. Without a row the rebuilt item gets an
@@ -806,7 +806,7 @@ namespace GarsaNix
 
                                 // Rebuilds the appointment from the server row, which undoes the
                                 // local edit.
-                                createAppointmentsInOutlookObject(assistente, cal_id, calcreateby, cal_status, date, time, mody, modt, dur, prio, tipo, Access, namee, des, loca, dtrecu, dtrecuEx, dtremi, dtcat, dtpart);
+                                createAppointmentsInOutlookObject(assistente, cal_id, calcreateby, cal_status, date, time, mody, modt, dur, prio, tipo, Access, name, des, loca, dtrecu, dtrecuEx, dtremi, dtcat, dtpart);
                                 u.escreve("Does not have permissions to modify this appointment!!!");
                                 }
                                 finally
@@ -881,8 +881,8 @@ namespace GarsaNix
                         Outlook.Application ol = applicationObject as Outlook.Application;
                         Outlook._NameSpace ns = ol.GetNamespace("MAPI");
                         ns.Logon("YourValidProfile", System.Reflection.Missing.Value, false, true);
-                        Outlook.MAPIFolder mycal = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderDeletedItems);
-                        int FCount = mycal.Items.Count;
+                        Outlook.MAPIFolder deletedItems = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderDeletedItems);
+                        int FCount = deletedItems.Items.Count;
                         Outlook.AppointmentItem itemAppt;
                         int dri = this.PDel;
                         for (int ii = 1; ii <= itensRemove; ii++)
@@ -890,7 +890,7 @@ namespace GarsaNix
                             // Takes the newest entries of Deleted Items as the ones just removed,
                             // one per pass. This holds only when the removed appointments were the
                             // last to reach Deleted Items.
-                            itemAppt = (Outlook.AppointmentItem)mycal.Items.GetLast();
+                            itemAppt = (Outlook.AppointmentItem)deletedItems.Items.GetLast();
 
                             int data = u.retornaData(itemAppt.Start);
 
@@ -926,7 +926,7 @@ namespace GarsaNix
                                 cal_id = (int)dtold.Rows[0].ItemArray.GetValue(0);
                                 // Column 3 of the entry row is passed where
                                 // createAppointmentsInOutlookObject expects the creator.
-                                string text = dtold.Rows[0].ItemArray.GetValue(3).ToString();
+                                string createby = dtold.Rows[0].ItemArray.GetValue(3).ToString();
                                 int date = (int)dtold.Rows[0].ItemArray.GetValue(4);
                                 int time2 = (int)dtold.Rows[0].ItemArray.GetValue(5);
                                 int mody = (int)dtold.Rows[0].ItemArray.GetValue(6);
@@ -935,7 +935,7 @@ namespace GarsaNix
                                 int prio = (int)dtold.Rows[0].ItemArray.GetValue(9);
                                 string tipo = dtold.Rows[0].ItemArray.GetValue(10).ToString();
                                 string Access = dtold.Rows[0].ItemArray.GetValue(11).ToString();
-                                string namee = dtold.Rows[0].ItemArray.GetValue(12).ToString();
+                                string name = dtold.Rows[0].ItemArray.GetValue(12).ToString();
                                 string des = dtold.Rows[0].ItemArray.GetValue(13).ToString();
                                 string loca = "";
 
@@ -965,7 +965,7 @@ namespace GarsaNix
                                 // Puts the appointment back in the assistant's calendar from
                                 // server data, then purges the removed copy so it does not linger
                                 // in Deleted Items.
-                                createAppointmentsInOutlookObject(assistente, cal_id, text, cal_status, date, time2, mody, modt, dur, prio, tipo, Access, namee, des, loca, dtrecu, dtrecuEx, dtremi, dtcat, dtpart);
+                                createAppointmentsInOutlookObject(assistente, cal_id, createby, cal_status, date, time2, mody, modt, dur, prio, tipo, Access, name, des, loca, dtrecu, dtrecuEx, dtremi, dtcat, dtpart);
                                 itemAppt.Delete();
                                 u.escreve("Does not have permissions to erase this appointment!!!");
                             }
@@ -977,7 +977,7 @@ namespace GarsaNix
                         ns.Logoff();
                         ol = null;
                         ns = null;
-                        mycal = null;
+                        deletedItems = null;
                         itemAppt = null;
                     }
                 }
@@ -1384,10 +1384,10 @@ namespace GarsaNix
         {
             Object mapiItem = GetPropertyHelper(OutlookItem, "EntryID");
             Object oFolder = GetPropertyHelper(OutlookItem, "Parent");
-            Object tmp = GetPropertyHelper(oFolder, "StoreID");
+            Object storeId = GetPropertyHelper(oFolder, "StoreID");
             oFolder = null;
             OutlookItem = null;
-            return tmp;
+            return storeId;
         }
         /// <summary>
         /// Reads Parent and then Name by late binding, so this works for any Outlook item type
@@ -1396,10 +1396,10 @@ namespace GarsaNix
         private Object GetFolderNameFromOutlookItem(Object OutlookItem)
         {
             Object oFolder = GetPropertyHelper(OutlookItem, "Parent");
-            Object tmp2 = GetPropertyHelper(oFolder, "Name");
+            Object name = GetPropertyHelper(oFolder, "Name");
             oFolder = null;
             OutlookItem = null;
-            return tmp2;
+            return name;
         }
         /// <summary>
         /// Opens the same item through CDO, using its EntryID and the StoreID of its folder.
@@ -1409,13 +1409,13 @@ namespace GarsaNix
         {
             Object mapiItem = GetPropertyHelper(OutlookItem, "EntryID");
             Object oFolder = GetPropertyHelper(OutlookItem, "Parent");
-            Object tmp = GetPropertyHelper(oFolder, "StoreID");
-            MAPI.Message tmp2 = (MAPI.Message)this.MAPISession.GetMessage(mapiItem, tmp);
+            Object storeId = GetPropertyHelper(oFolder, "StoreID");
+            MAPI.Message message = (MAPI.Message)this.MAPISession.GetMessage(mapiItem, storeId);
             mapiItem = null;
             oFolder = null;
             OutlookItem = null;
-            tmp = null;
-            return tmp2;
+            storeId = null;
+            return message;
         }
         /// <summary>
         /// Reads a property by name through late binding. It throws if the object has no such
@@ -1579,10 +1579,10 @@ namespace GarsaNix
                 {
                     Outlook._NameSpace ns = myOlApp.GetNamespace("MAPI");
                     ns.Logon("YourValidProfile", System.Reflection.Missing.Value, false, true);
-                    Outlook.MAPIFolder Calendars = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar);
+                    Outlook.MAPIFolder root = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar);
                     // The add-in's folders live in the parent of the default calendar, next to the
                     // standard folders.
-                    Calendars = (Outlook.MAPIFolder)Calendars.Parent;
+                    root = (Outlook.MAPIFolder)root.Parent;
                     // Each purge pass runs four times because deleting while enumerating a folder
                     // collection can skip entries. Later passes pick up what was skipped.
                     for (int i = 0; i <= 3; i++)
@@ -1628,7 +1628,7 @@ namespace GarsaNix
                     // below purge.
                     for (int i = 0; i <= 3; i++)
                     {
-                        foreach (Outlook.MAPIFolder folder in Calendars.Folders)
+                        foreach (Outlook.MAPIFolder folder in root.Folders)
                         {
                             try
                             {
@@ -1647,7 +1647,7 @@ namespace GarsaNix
                     }
                     for (int i = 0; i <= 3; i++)
                     {
-                        foreach (Outlook.MAPIFolder folder in Calendars.Folders)
+                        foreach (Outlook.MAPIFolder folder in root.Folders)
                         {
                             try
                             {
@@ -1665,7 +1665,7 @@ namespace GarsaNix
                     }
                     ns.Logoff();
                     ns = null;
-                    Calendars = null;
+                    root = null;
                 }
                 catch
                 {
@@ -1677,9 +1677,9 @@ namespace GarsaNix
                 try
                 {
                     Outlook._NameSpace ns = myOlApp.GetNamespace("MAPI");
-                    Outlook.MAPIFolder Calendars = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                    Calendars = (Outlook.MAPIFolder)Calendars.Parent;
-                    Outlook.Folders parentFolders = Calendars.Folders;
+                    Outlook.MAPIFolder root = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
+                    root = (Outlook.MAPIFolder)root.Parent;
+                    Outlook.Folders parentFolders = root.Folders;
                     Outlook.MAPIFolder folder;
                     try
                     {
@@ -1694,7 +1694,7 @@ namespace GarsaNix
                     oUserContacts = folder;
                     ((Outlook._Explorer)this.explorer).CurrentFolder = folder;
                     ns = null;
-                    Calendars = null;
+                    root = null;
                     parentFolders = null;
                     folder = null;
                 }
@@ -1707,9 +1707,9 @@ namespace GarsaNix
                 try
                 {
                     Outlook._NameSpace ns = myOlApp.GetNamespace("MAPI");
-                    Outlook.MAPIFolder Calendars = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                    Calendars = (Outlook.MAPIFolder)Calendars.Parent;
-                    Outlook.Folders parentFolders = Calendars.Folders;
+                    Outlook.MAPIFolder root = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
+                    root = (Outlook.MAPIFolder)root.Parent;
+                    Outlook.Folders parentFolders = root.Folders;
                     Outlook.MAPIFolder folder;
                     try
                     {
@@ -1723,7 +1723,7 @@ namespace GarsaNix
                     oUserContactsUsers = folder;
                     ((Outlook._Explorer)this.explorer).CurrentFolder = folder;
                     ns = null;
-                    Calendars = null;
+                    root = null;
                     parentFolders = null;
                     folder = null;
                 }

@@ -259,12 +259,12 @@ namespace GarsaNix
         public string getIpByHostName(string hostString)
         {
             string hostip;
-            IPHostEntry iphostentry1;
+            IPHostEntry iphostentry;
 
             // Any failure to resolve the name is thrown to the caller; nothing is caught here.
-            iphostentry1 = Dns.Resolve(hostString);
-            IPAddress[] ipaddress = iphostentry1.AddressList;
-            string[] alias = iphostentry1.Aliases;
+            iphostentry = Dns.Resolve(hostString);
+            IPAddress[] ipaddress = iphostentry.AddressList;
+            string[] alias = iphostentry.Aliases;
             hostip = "";
             // Each pass overwrites hostip, so the last address in the list is returned, or an
             // empty string when the list is empty.
