@@ -882,9 +882,7 @@ namespace GarsaNix
                         Outlook._NameSpace ns = ol.GetNamespace("MAPI");
                         ns.Logon("YourValidProfile", System.Reflection.Missing.Value, false, true);
                         Outlook.MAPIFolder deletedItems = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderDeletedItems);
-                        int FCount = deletedItems.Items.Count;
                         Outlook.AppointmentItem itemAppt;
-                        int dri = this.PDel;
                         for (int ii = 1; ii <= itensRemove; ii++)
                         {
                             // Takes the newest entries of Deleted Items as the ones just removed,

@@ -264,7 +264,6 @@ namespace GarsaNix
             // Any failure to resolve the name is thrown to the caller; nothing is caught here.
             iphostentry = Dns.Resolve(hostString);
             IPAddress[] ipaddress = iphostentry.AddressList;
-            string[] alias = iphostentry.Aliases;
             hostip = "";
             // Each pass overwrites hostip, so the last address in the list is returned, or an
             // empty string when the list is empty.
